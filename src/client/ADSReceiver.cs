@@ -193,6 +193,7 @@ namespace kr.go.ads.client
             receiveData.ReqAppKey = app_key;
             receiveData.ReqCntc = cntc_cd;
             receiveData.ReqDateGb = date_gb;
+            receiveData.ReqRetryIn = retry_in;
             receiveData.ReqDt = req_date;
             receiveData.ReqDtTo = req_date_to;
             receiveData.Result = 0;
@@ -344,7 +345,7 @@ namespace kr.go.ads.client
             {
                 return new BinaryWriter(Stream.Null);
             }
-            BinaryWriter fileWriter = new BinaryWriter(File.OpenWrite(fileFullName));
+            BinaryWriter fileWriter = new BinaryWriter(File.Create(fileFullName));
             data.FilePath = fileFullName;
             return fileWriter;
         }
@@ -361,7 +362,7 @@ namespace kr.go.ads.client
 
         private String simpleMakeDir(String make_date, String file_date)
         {
-            String parentFilePath = "";
+            String parentFilePath = getFilePath();
 
             if (getCreateDateDirectory())
             {

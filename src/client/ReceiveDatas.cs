@@ -282,6 +282,10 @@ namespace kr.go.ads.client
 		    {
 			    comparator = new MakeAscCompare();
 		    }
+		    else if(order == ADSUtils.MAKE_DESC)
+		    {
+			    comparator = new MakeDescCompare();
+		    }
 		    else if(order == ADSUtils.FILE_ASC)
 		    {
 			    comparator = new FileAscCompare();
