@@ -50,9 +50,7 @@ namespace kr.go.ads.Tests
         {
             byte[] big = new byte[3000];
             new Random(7).NextBytes(big);
-            serve("100001/D/20261201/empty.txt", new byte[0]);
-            serve("100001/D/20261202/big.dat", big);
-            String today = DateTime.Now.ToString("yyyyMMdd");
+            String[] served = { serve("100001/D/20261201/empty.txt", new byte[0]), serve("100001/D/20261202/big.dat", big) };
 
             ADSReceiver receiver = new ADSReceiver();
             receiver.setFilePath(target);
@@ -73,7 +71,7 @@ namespace kr.go.ads.Tests
                 Assert.Equal(expected[i][0], datas[i].FileName);
                 Assert.Equal(contents[i].Length, datas[i].FileSize);
                 Assert.Equal(expected[i][1], datas[i].FileDate);
-                Assert.Equal(today, datas[i].CreateDate);
+                Assert.Equal(File.GetLastWriteTime(served[i]).ToString("yyyyMMdd"), datas[i].CreateDate);
                 Assert.Equal("100001", datas[i].CntcCode);
                 Assert.Equal("N", datas[i].RetryYn);
                 Assert.Equal(path, datas[i].FilePath);
