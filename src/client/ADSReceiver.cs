@@ -64,7 +64,18 @@ namespace kr.go.ads.client
                 return receiveData;
             }
 
-            HttpWebResponse objResponse = (HttpWebResponse) hurlc.GetResponse();
+            HttpWebResponse objResponse;
+            try
+            {
+                objResponse = (HttpWebResponse) hurlc.GetResponse();
+            }
+            catch (WebException e)
+            {
+                Console.WriteLine(e.Message);
+                receiveData.Result = e.Response == null ? -1 : ((HttpWebResponse) e.Response).StatusCode.GetHashCode();
+                e.Response?.Close();
+                return receiveData;
+            }
 
             try
             {
@@ -74,6 +85,7 @@ namespace kr.go.ads.client
                 if (statusCode != 200)
                 {
                     receiveData.Result = statusCode;
+                    objResponse.Close();
                     return receiveData;
                 }
             }
@@ -105,11 +117,13 @@ namespace kr.go.ads.client
             {
                 Console.WriteLine(e.Message);
                 receiveData.Result = 2000;
+                objResponse.Close();
                 return receiveData;
             }
 
             // 데이터를 만든다.
             makeReceiveData(receiveData, total_cnt, true);
+            objResponse.Close();
             return receiveData;
         }
 
@@ -156,7 +170,18 @@ namespace kr.go.ads.client
                 return null;
             }
 
-            HttpWebResponse objResponse = (HttpWebResponse)hurlc.GetResponse();
+            HttpWebResponse objResponse;
+            try
+            {
+                objResponse = (HttpWebResponse)hurlc.GetResponse();
+            }
+            catch (WebException e)
+            {
+                Console.WriteLine(e.Message);
+                receiveData.Result = e.Response == null ? 2000 : ((HttpWebResponse)e.Response).StatusCode.GetHashCode();
+                e.Response?.Close();
+                return receiveData;
+            }
 
             // 정상 응답이면 다음이 진행된다.
             int total_cnt = objResponse.GetResponseHeader("total_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("total_count").ToString());
@@ -178,10 +203,12 @@ namespace kr.go.ads.client
             catch (Exception)
             {
                 receiveData.Result = -1;
+                objResponse.Close();
                 return receiveData;
             }
             // 데이터를 만든다.
             makeReceiveData(receiveData, total_cnt, true);
+            objResponse.Close();
             return receiveData;
         }
 
@@ -326,9 +353,9 @@ namespace kr.go.ads.client
                     while ((len = read(resultData)) > 0)
                     {
                         file_size -= len;
-                        writer.Write(resultData);
+                        writer.Write(resultData, 0, len);
                         writer.Flush();
-                        if ((file_size - len) < 0)
+                        if (file_size < resultData.Length)
                         {
                             resultData = new byte[file_size];
                         }
@@ -441,14 +468,7 @@ namespace kr.go.ads.client
                 }
             }
 
-            if (n_total_read < length)
-            {
-                return -1;
-            }
-            else
-            {
-                return n_total_read;
-            }
+            return n_total_read;
         }
 
         private String getDatePattern()

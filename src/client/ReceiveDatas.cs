@@ -294,7 +294,7 @@ namespace kr.go.ads.client
 		    {
 			    comparator = new UpdateAscCompare();
 		    }
-		    list.Sort(comparator);
+		    if(comparator != null) list.Sort(comparator);
 		    return list;
 	    }
 		

@@ -3,14 +3,17 @@ using kr.go.ads.stubs;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace kr.go.ads.Tests
 {
-    // Each test runs the library against the update-server stand-in on a free loopback port, reached as a proxy.
+    // Each test runs the library against the update-server stand-in on a free loopback port, reached as a proxy;
+    // answerRaw takes its place for a server that answers slowly or with an error status.
     public class ReceiverTests : IDisposable
     {
         private const String KEY = "test-key";
@@ -77,6 +80,69 @@ namespace kr.go.ads.Tests
                 Assert.Equal(path, datas[i].FilePath);
                 Assert.Equal(contents[i], File.ReadAllBytes(path));
             }
+        }
+
+        // Answers the next requests through the proxy with the given head at once and the body in pieces, 15 ms apart.
+        private static void answerRaw(String head, byte[] body, int pieceSize, int requests)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            new Thread(() =>
+            {
+                for (int r = 0; r < requests; r++)
+                {
+                    using (Socket socket = listener.AcceptSocket())
+                    {
+                        String request = "";
+                        byte[] buffer = new byte[4096];
+                        int n;
+                        while (!request.Contains("\r\n\r\n") && (n = socket.Receive(buffer)) > 0)
+                        {
+                            request += Encoding.ASCII.GetString(buffer, 0, n);
+                        }
+                        socket.Send(Encoding.ASCII.GetBytes(head + "Connection: close\r\nContent-Length: " + body.Length + "\r\n\r\n"));
+                        for (int i = 0; i < body.Length; i += pieceSize)
+                        {
+                            Thread.Sleep(15);
+                            socket.Send(body, i, Math.Min(pieceSize, body.Length - i), SocketFlags.None);
+                        }
+                        socket.Shutdown(SocketShutdown.Send);
+                    }
+                }
+                listener.Stop();
+            }) { IsBackground = true }.Start();
+        }
+
+        [Fact]
+        public void slowlyDeliveredFileIsSavedWhole()
+        {
+            // 120 pieces of 5 bytes: more than the hundred tries that read() makes to fill its buffer.
+            byte[] content = new byte[600];
+            new Random(3).NextBytes(content);
+            byte[] header = Encoding.ASCII.GetBytes(("08" + "20261201" + "slow.dat".PadRight(50) + "0000000600" + "P0000100001N20261130").PadRight(100));
+            answerRaw("HTTP/1.1 200 OK\r\ntotal_count: 1\r\nnormal_count: 1\r\nretry_count: 0\r\nerr_code: P0000\r\n", header.Concat(content).ToArray(), 5, 1);
+            ADSReceiver receiver = new ADSReceiver();
+            receiver.setFilePath(target);
+
+            ReceiveDatas result = receiver.receiveAddr(KEY, "D", "100001", "N", "", "");
+
+            Assert.Equal(0, result.Result);
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(target, "slow.dat")));
+        }
+
+        [Fact]
+        public void errorStatusOrNoServerIsGivenAsResult()
+        {
+            ADSReceiver receiver = new ADSReceiver();
+            receiver.setFilePath(target);
+            server.stop();
+            Assert.Equal(-1, receiver.receiveAddr(KEY, "D", "100001", "N", "", "").Result);
+            Assert.Equal(2000, receiver.receiveRetry(KEY, "D", "100001").Result);
+
+            answerRaw("HTTP/1.1 500 Internal Server Error\r\n", new byte[0], 1, 2);
+            Assert.Equal(500, receiver.receiveAddr(KEY, "D", "100001", "N", "", "").Result);
+            Assert.Equal(500, receiver.receiveRetry(KEY, "D", "100001").Result);
         }
 
         [Fact]

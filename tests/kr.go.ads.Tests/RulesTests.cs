@@ -34,6 +34,7 @@ namespace kr.go.ads.Tests
                 datas.getReceiveDatas(ADSUtils.FILE_ASC).Select(d => d.FileDate));
             Assert.Equal(new[] { "a-retry", "a", "b", "c" },
                 datas.getReceiveDatas(ADSUtils.UPDATE_ASC).Select(d => d.FileName));
+            Assert.Equal(new[] { "a-retry", "a", "b", "c" }, datas.getReceiveDatas(4).Select(d => d.FileName));
         }
 
         [Fact]
