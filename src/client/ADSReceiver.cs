@@ -16,9 +16,9 @@ namespace kr.go.ads.client
         // 날짜 계산을 요청일자로 할것인지 다운받은 실제 파일 안 날짜로 할것인지 선탥.
         private int usingDate = ADSUtils.FILE_DATE;
 
-        private Stream sr;
+        private Stream inputStream;
 
-        private HttpWebRequest hurlc;
+        private HttpWebRequest httpRequest;
 
         /// <summary>
         /// 신규 주소정보 파일 다운로드
@@ -47,15 +47,15 @@ namespace kr.go.ads.client
             if (req_date == null) req_date = "";
             if (req_date_to == null) req_date_to = "";
 
-            String str = "cntc_cd=" + cntc_cd + "&app_key=" + app_key + "&date_gb="
+            String query = "cntc_cd=" + cntc_cd + "&app_key=" + app_key + "&date_gb="
                     + date_gb + "&retry_in=" + retry_in + "&req_dt=" + req_date + "&req_dt2=" + req_date_to;
 
             // 전송
-            req_info += "?" + str;
+            req_info += "?" + query;
 
             try
             {
-                hurlc = sendRequest(req_info);
+                httpRequest = sendRequest(req_info);
             }
             catch (Exception e)
             {
@@ -67,7 +67,7 @@ namespace kr.go.ads.client
             HttpWebResponse objResponse;
             try
             {
-                objResponse = (HttpWebResponse) hurlc.GetResponse();
+                objResponse = (HttpWebResponse) httpRequest.GetResponse();
             }
             catch (WebException e)
             {
@@ -127,9 +127,9 @@ namespace kr.go.ads.client
             return receiveData;
         }
 
-        private void setInputStream(Stream sr)
+        private void setInputStream(Stream inputStream)
         {
-            this.sr = sr;
+            this.inputStream = inputStream;
         }
 
         public ReceiveDatas receiveRetry(String app_key, String date_gb, String cntc_cd)
@@ -147,15 +147,15 @@ namespace kr.go.ads.client
                 return receiveData;
             }
 
-            String str = "cntc_cd=" + cntc_cd + "&app_key=" + app_key + "&date_gb="
+            String query = "cntc_cd=" + cntc_cd + "&app_key=" + app_key + "&date_gb="
             + date_gb + "&retry_in=Y";
 
-            req_info += "?" + str;
+            req_info += "?" + query;
 
             try
             {
                 // 전송
-                hurlc = sendRequest(req_info);
+                httpRequest = sendRequest(req_info);
             }
             catch (Exception e)
             {
@@ -165,7 +165,7 @@ namespace kr.go.ads.client
             }
 
             // 정상 응답이 아니면
-            if (hurlc == null)
+            if (httpRequest == null)
             {
                 return null;
             }
@@ -173,7 +173,7 @@ namespace kr.go.ads.client
             HttpWebResponse objResponse;
             try
             {
-                objResponse = (HttpWebResponse)hurlc.GetResponse();
+                objResponse = (HttpWebResponse)httpRequest.GetResponse();
             }
             catch (WebException e)
             {
@@ -450,7 +450,7 @@ namespace kr.go.ads.client
 
             while ((n_total_running += 10) <= n_total_limit)
             {
-                n_read_current = sr.Read(data, offset + n_total_read, length - n_total_read);
+                n_read_current = inputStream.Read(data, offset + n_total_read, length - n_total_read);
                 if (n_read_current > 0)
                 {
                     n_total_read += n_read_current;
