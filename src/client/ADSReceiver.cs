@@ -72,7 +72,7 @@ namespace kr.go.ads.client
             catch (WebException e)
             {
                 Console.WriteLine(e.Message);
-                receiveData.Result = e.Response == null ? -1 : ((HttpWebResponse) e.Response).StatusCode.GetHashCode();
+                receiveData.Result = e.Response == null ? -1 : (int)((HttpWebResponse) e.Response).StatusCode;
                 e.Response?.Close();
                 return receiveData;
             }
@@ -80,7 +80,7 @@ namespace kr.go.ads.client
             try
             {
                 // 정상 응답이 아니면
-                int statusCode = objResponse.StatusCode.GetHashCode();
+                int statusCode = (int)objResponse.StatusCode;
 
                 if (statusCode != 200)
                 {
@@ -97,9 +97,9 @@ namespace kr.go.ads.client
             }
 
             // 정상 응답이면 다음이 진행된다.
-            int total_cnt = objResponse.GetResponseHeader("total_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("total_count").ToString());
-            int normal_cnt = objResponse.GetResponseHeader("normal_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("normal_count").ToString());
-            int retry_cnt = objResponse.GetResponseHeader("retry_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("retry_count").ToString());
+            int total_cnt = objResponse.GetResponseHeader("total_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("total_count"));
+            int normal_cnt = objResponse.GetResponseHeader("normal_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("normal_count"));
+            int retry_cnt = objResponse.GetResponseHeader("retry_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("retry_count"));
             String err_code = objResponse.GetResponseHeader("err_code");
             String approval_yn = objResponse.GetResponseHeader("approval_yn");
 
@@ -178,15 +178,15 @@ namespace kr.go.ads.client
             catch (WebException e)
             {
                 Console.WriteLine(e.Message);
-                receiveData.Result = e.Response == null ? 2000 : ((HttpWebResponse)e.Response).StatusCode.GetHashCode();
+                receiveData.Result = e.Response == null ? 2000 : (int)((HttpWebResponse)e.Response).StatusCode;
                 e.Response?.Close();
                 return receiveData;
             }
 
             // 정상 응답이면 다음이 진행된다.
-            int total_cnt = objResponse.GetResponseHeader("total_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("total_count").ToString());
-            int normal_cnt = objResponse.GetResponseHeader("normal_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("normal_count").ToString());
-            int retry_cnt = objResponse.GetResponseHeader("retry_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("retry_count").ToString());
+            int total_cnt = objResponse.GetResponseHeader("total_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("total_count"));
+            int normal_cnt = objResponse.GetResponseHeader("normal_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("normal_count"));
+            int retry_cnt = objResponse.GetResponseHeader("retry_count") == null ? 0 : int.Parse(objResponse.GetResponseHeader("retry_count"));
             String err_code = objResponse.GetResponseHeader("err_code");
             String approval_yn = objResponse.GetResponseHeader("approval_yn");
 
