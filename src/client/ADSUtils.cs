@@ -30,46 +30,45 @@ namespace kr.go.ads.client
         public static String repalceDateFormat(String date, String date_format)
         {
             String new_format = date_format;
-            String checkDate = date;
-            if (checkDate.Length == 6 && date.StartsWith("20"))
+            if (date.Length == 6 && date.StartsWith("20"))
             {
                 
-                new_format = new_format.Replace("YYYY", checkDate.Substring(0, 4));
-                new_format = new_format.Replace("yyyy", checkDate.Substring(0, 4));
-                new_format = new_format.Replace("YY", checkDate.Substring(2, 2));
-                new_format = new_format.Replace("yy", checkDate.Substring(2, 2));
-                new_format = new_format.Replace("MM", checkDate.Substring(4, 2));
+                new_format = new_format.Replace("YYYY", date.Substring(0, 4));
+                new_format = new_format.Replace("yyyy", date.Substring(0, 4));
+                new_format = new_format.Replace("YY", date.Substring(2, 2));
+                new_format = new_format.Replace("yy", date.Substring(2, 2));
+                new_format = new_format.Replace("MM", date.Substring(4, 2));
 
                 new_format = new_format.Replace("DD", "01");
                 new_format = new_format.Replace("dd", "01");
 
             }
-            else if (checkDate.Length == 8)
+            else if (date.Length == 8)
             {
-                new_format = new_format.Replace("YYYY", checkDate.Substring(0, 4));
-                new_format = new_format.Replace("yyyy", checkDate.Substring(0, 4));
-                new_format = new_format.Replace("YY", checkDate.Substring(2, 2));
-                new_format = new_format.Replace("yy", checkDate.Substring(2, 2));
-                new_format = new_format.Replace("MM", checkDate.Substring(4, 2));
-                new_format = new_format.Replace("DD", checkDate.Substring(6));
-                new_format = new_format.Replace("dd", checkDate.Substring(6));
+                new_format = new_format.Replace("YYYY", date.Substring(0, 4));
+                new_format = new_format.Replace("yyyy", date.Substring(0, 4));
+                new_format = new_format.Replace("YY", date.Substring(2, 2));
+                new_format = new_format.Replace("yy", date.Substring(2, 2));
+                new_format = new_format.Replace("MM", date.Substring(4, 2));
+                new_format = new_format.Replace("DD", date.Substring(6));
+                new_format = new_format.Replace("dd", date.Substring(6));
             }
-            else if (checkDate.Length == 6)
+            else if (date.Length == 6)
             {
-                new_format = new_format.Replace("YYYY", "20" + checkDate.Substring(0, 2));
-                new_format = new_format.Replace("yyyy", "20" + checkDate.Substring(0, 2));
-                new_format = new_format.Replace("YY", checkDate.Substring(0, 2));
-                new_format = new_format.Replace("yy", checkDate.Substring(0, 2));
-                new_format = new_format.Replace("MM", checkDate.Substring(2, 2));
-                new_format = new_format.Replace("DD", checkDate.Substring(4));
-                new_format = new_format.Replace("dd", checkDate.Substring(4));
+                new_format = new_format.Replace("YYYY", "20" + date.Substring(0, 2));
+                new_format = new_format.Replace("yyyy", "20" + date.Substring(0, 2));
+                new_format = new_format.Replace("YY", date.Substring(0, 2));
+                new_format = new_format.Replace("yy", date.Substring(0, 2));
+                new_format = new_format.Replace("MM", date.Substring(2, 2));
+                new_format = new_format.Replace("DD", date.Substring(4));
+                new_format = new_format.Replace("dd", date.Substring(4));
             }
             else
             {
-                new_format = new_format.Replace("YYYYMMDD", checkDate);
-                new_format = new_format.Replace("yyyyMMdd", checkDate);
-                new_format = new_format.Replace("YYMMDD", checkDate);
-                new_format = new_format.Replace("yyMMdd", checkDate);
+                new_format = new_format.Replace("YYYYMMDD", date);
+                new_format = new_format.Replace("yyyyMMdd", date);
+                new_format = new_format.Replace("YYMMDD", date);
+                new_format = new_format.Replace("yyMMdd", date);
             }
             return new_format;
         }
